@@ -101,6 +101,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public Transform transform { get; }
         public GameObject gameObject { get { return this; } }
+        public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public bool activeSelf { get { return activeSelfValue; } }
         public bool activeInHierarchy
         {

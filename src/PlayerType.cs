@@ -1,0 +1,9 @@
+/// <summary>
+/// Who sits on a seat.
+/// </summary>
+public enum PlayerType
+{
+    Empty,
+    Human,
+    Bot
+}
