@@ -122,13 +122,12 @@ public class BotPlayer : AbstractPlayer
 
     private void UpdateWaitTime()
     {
-        // Wait ends on the first frame past MaxWaitTime; a value exactly equal to it would match
-        // neither branch.
+        // Wait ends on the first frame that reaches MaxWaitTime.
         if (_isWaiting && _elapsedWaitTime < MaxWaitTime)
         {
             _elapsedWaitTime += Time.deltaTime;
         }
-        else if (_isWaiting && _elapsedWaitTime > MaxWaitTime)
+        else if (_isWaiting && _elapsedWaitTime >= MaxWaitTime)
         {
             _isWaiting = false;
         }
@@ -212,8 +211,8 @@ public class BotPlayer : AbstractPlayer
             priority += KickingPriority;
         }
 
-        // Bonus for entering when exactly one candidate is on the board and a six was rolled.
-        if (!figure.IsOnPlayGround() && figuresOnPlaygroundCount == 1 && ActionPoints == MaxActionPoints)
+        // Bonus for entering when a figure is already on the board and a six was rolled.
+        if (!figure.IsOnPlayGround() && figuresOnPlaygroundCount >= 1 && ActionPoints == MaxActionPoints)
         {
             priority += PutFigureOnStartPriority;
             figureCandidateIsAtHome = true;
@@ -331,9 +330,9 @@ public class BotPlayer : AbstractPlayer
         int dangerZonesStartIndex = actualFigurePathIndex - 5;
         if (dangerZonesStartIndex < 0)
         {
-            // Example: index 2 gives a start of -3, wrapped to 36; pads 36..39 are checked, then
-            // pads from 0 up to the index minus 2.
-            dangerZonesStartIndex += LastPadIndex;
+            // Example: index 2 gives a start of -3, wrapped to 37; pads 37..39 are checked, then
+            // pads from 0 up to the index minus 1.
+            dangerZonesStartIndex += LastPadIndex + 1;
             for (int i = dangerZonesStartIndex; i <= LastPadIndex; i++)
             {
                 FigureScript enemyFigure = FigureMap.ProvideFigureOccupyingPad(_id, FiguresPath[i]);
@@ -342,7 +341,7 @@ public class BotPlayer : AbstractPlayer
                     return true;
                 }
             }
-            for (int i = actualFigurePathIndex - 1, j = 0; j < i; j++)
+            for (int j = 0; j < actualFigurePathIndex; j++)
             {
                 FigureScript enemyFigure = FigureMap.ProvideFigureOccupyingPad(_id, FiguresPath[j]);
                 if (enemyFigure != null && !enemyFigure.CompareTag(figure.tag))

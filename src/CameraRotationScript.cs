@@ -18,7 +18,7 @@ public class CameraRotationScript : MonoBehaviour
     /// <summary>
     /// Yaw offsets per player added to the starting rotation, indexed by player id 0..3.
     /// </summary>
-    private float[] _toAngles = new float[4] { 0.0f, 90.0f, 180.0f, 250.0f };
+    private float[] _toAngles = new float[4] { 0.0f, 90.0f, 180.0f, 270.0f };
 
     void Awake()
     {

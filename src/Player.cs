@@ -109,7 +109,7 @@ public class Player : AbstractPlayer
         {
             _elapsedWaitTime += Time.deltaTime;
         }
-        else if (_isWaiting && _elapsedWaitTime > MaxWaitTime)
+        else if (_isWaiting && _elapsedWaitTime >= MaxWaitTime)
         {
             _isWaiting = false;
         }

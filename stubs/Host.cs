@@ -15,6 +15,7 @@ namespace UnityEngine
         internal static int? pendingLevel;
         static readonly Dictionary<int, Action> Scenes = new Dictionary<int, Action>();
         static readonly HashSet<MonoBehaviour> Awoken = new HashSet<MonoBehaviour>(), Started = new HashSet<MonoBehaviour>();
+        static readonly Dictionary<Tuple<Type, string>, MethodInfo> Methods = new Dictionary<Tuple<Type, string>, MethodInfo>();
         static readonly Queue<bool[]> Clicks = new Queue<bool[]>();
         static bool _loading;
         static float _fixedTime;
@@ -132,14 +133,17 @@ namespace UnityEngine
         static void Call(MonoBehaviour behaviour, string method)
         {
             if (behaviour.destroyed) return;
-            for (Type t = behaviour.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            var key = Tuple.Create(behaviour.GetType(), method);
+            MethodInfo m;
+            if (!Methods.TryGetValue(key, out m))
             {
-                MethodInfo m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (m == null) continue;
-                try { m.Invoke(behaviour, null); }
-                catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-                return;
+                for (Type t = behaviour.GetType(); m == null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                Methods[key] = m;
             }
+            if (m == null) return;
+            try { m.Invoke(behaviour, null); }
+            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
         }
     }
 }

@@ -176,7 +176,6 @@ namespace UnityEngine
         public Transform transform { get { return gameObject.transform; } }
         public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
