@@ -12,6 +12,7 @@ public static class Program
     public const float FrameTime = 1f / 32f;
     // Frames without change before a human seat is asked for its move.
     const int SettleFrames = 48;
+    const float MaxGameTime = 36000f;
     const string Usage = "usage: Start [--speed normal|fastest] [--music V] [--sound V] [--camera on|off] [--seed N] "
         + "<seat> ... (up to four seats, each human[:Name], bot or empty)";
     static readonly Vector3[] DiceFaces =
@@ -27,10 +28,17 @@ public static class Program
 
     public static int Run(string[] args, TextReader input, TextWriter output)
     {
+        var humans = new bool[GameControlScript.MaxPlayersCount];
+        int code = Setup(args, output, humans);
+        return code != 0 ? code : Play(input, output, humans);
+    }
+
+    /// Builds the main menu and passes the command line to its handlers; 0 when the level is on its way.
+    public static int Setup(string[] args, TextWriter output, bool[] humans)
+    {
         Scenes.Register();
         Host.LoadLevel(GameControlScript.MainMenuIndex);
         var menu = Host.SceneObjects().Select(go => go.GetComponent<PlaySetupScript>()).First(m => m != null);
-        var humans = new bool[GameControlScript.MaxPlayersCount];
         GameControlScript control = GameControlScript.Control;
         int seat = 0;
         bool options = false;
@@ -70,7 +78,7 @@ public static class Program
             output.WriteLine("Invalid setup: at least two seats must be taken.");
             return 1;
         }
-        return Play(input, output, humans);
+        return 0;
     }
 
     static int Play(TextReader input, TextWriter output, bool[] humans)
@@ -79,6 +87,11 @@ public static class Program
         while (true)
         {
             Host.Frame(FrameTime);
+            if (Time.time > MaxGameTime)
+            {
+                output.WriteLine("The game did not end.");
+                return 3;
+            }
             if (Host.LoadedLevel == GameControlScript.MainMenuIndex)
             {
                 output.WriteLine("Back in the main menu.");
