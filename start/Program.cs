@@ -189,7 +189,7 @@ public static class Program
         {
             if (Current == null || !_humans[_turn]) return false;
             if (Time.timeScale == 0f) return true;
-            string state = string.Join(",", _pathIndices) + _rolling + _players.Sum(p => p.Figures.Count(f => f.GetComponent<FigureScript>().IsMoving()));
+            string state = string.Join(",", _pathIndices) + _turn + _rolling + _players.Sum(p => p.Figures.Count(f => f.GetComponent<FigureScript>().IsMoving()));
             _quietFrames = state == _lastState ? _quietFrames + 1 : 0;
             _lastState = state;
             return InputManager.IsEnabled() && _quietFrames >= settleFrames;
