@@ -221,7 +221,7 @@ public class GameTests : IDisposable
     sealed class UntilFourthSeat : TextReader
     {
         int _lines;
-        public float? Yaw;
+        public float? Yaw { get; private set; }
 
         public override string ReadLine()
         {
@@ -334,10 +334,10 @@ public class GameTests : IDisposable
         var bot = new BotPlayer(0, Manager(1).Figures, Manager(1).FiguresPath, "Bot", Find<DiceScript>());
         FigureScript mine = Figure(1, 0), enemy = Figure(2, 0);
         enemy.SetOnStart();
-        Hop(enemy, 31);
-        Assert.True((bool)Call(bot, "IsFigureEndangered", mine, 2));
-        Hop(enemy, 5);
+        Hop(enemy, 26);
         Assert.False((bool)Call(bot, "IsFigureEndangered", mine, 2));
+        Hop(enemy, 5);
+        Assert.True((bool)Call(bot, "IsFigureEndangered", mine, 2));
     }
 
     [Fact]
