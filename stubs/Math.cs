@@ -194,6 +194,5 @@ namespace UnityEngine
         public Collider collider;
         public Vector3 point;
         public float distance;
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 }
