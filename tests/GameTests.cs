@@ -122,8 +122,9 @@ public class GameTests : IDisposable
     [Fact]
     public void Human_rolls_and_picks_a_figure_by_clicks()
     {
-        string input = string.Concat(Enumerable.Repeat("roll\n1\n", 6));
+        string input = "2\n" + string.Concat(Enumerable.Repeat("roll\n1\n", 6));
         string output = Play(new StringReader(input), "--seed", "3", "human:Ann", "bot", "empty", "empty");
+        Assert.DoesNotMatch("clicks figure 2\\s+Ann figure", output);
         Assert.Contains("Ann rolls 6", output);
         Assert.Contains("4: home (can move)", output);
         Assert.Contains("Ann figure 1 moves to path index 0", output);
@@ -186,6 +187,11 @@ public class GameTests : IDisposable
         Assert.Equal(new object[] { GameSpeed.Fastest, 0.2f, 0.3f, false }, new object[] { control.GameSpeedType, control.MusicVolume, control.SoundVolume, control.IsCameraEnabled });
         Assert.Equal(1.5f, Time.timeScale);
         Assert.Equal(0.2f, Find<GameManagerScript>().GetComponent<AudioSource>().volume);
+
+        Host.Reset();
+        File.WriteAllBytes(Path.Combine(_dataDir, "player_set.dat"), new byte[] { 1, 2, 3 });
+        Board("bot", "bot");
+        Assert.Equal(25f, GameControlScript.Control.MusicVolume);
     }
 
     // Job 8
@@ -236,11 +242,33 @@ public class GameTests : IDisposable
 
     // Job 9
     [Fact]
-    public void Camera_turns_to_the_fourth_seat()
+    public void Camera_turns_to_the_fourth_seat_unless_it_is_off()
     {
         var input = new UntilFourthSeat();
         Play(input, "--seed", "4", "human", "empty", "empty", "human");
         Assert.Equal(270f, input.Yaw.Value, 1);
+
+        Host.Reset();
+        input = new UntilFourthSeat();
+        Play(input, "--seed", "4", "--camera", "off", "human", "empty", "empty", "human");
+        Assert.Equal(0f, input.Yaw.Value, 1);
+    }
+
+    // Answers each prompt with the die, then each figure in turn.
+    sealed class Clicker : TextReader
+    {
+        int _lines;
+        public override string ReadLine() { return new[] { "roll", "1", "2", "3", "4" }[_lines++ % 5]; }
+    }
+
+    [Fact]
+    public void Humans_play_until_all_but_one_finished()
+    {
+        string output = Play(new Clicker(), "--seed", "8", "human:Ann", "empty", "human:Bob", "empty");
+        ScoreTable score = GameControlScript.Control.LoadLastScore();
+        Assert.Contains("Game over.", output);
+        Assert.Equal("1000", score.Rows[0].Points);
+        Assert.Equal(new[] { "Ann", "Bob" }, score.Rows.Select(r => r.Name).OrderBy(n => n));
     }
 
     // Job 10
