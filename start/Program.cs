@@ -28,7 +28,7 @@ public static class Program
 
     public static int Run(string[] args, TextReader input, TextWriter output)
     {
-        var humans = new bool[GameControlScript.MaxPlayersCount];
+        var humans = Enumerable.Repeat(true, GameControlScript.MaxPlayersCount).ToArray();
         int code = Setup(args, output, humans);
         return code != 0 ? code : Play(input, output, humans);
     }

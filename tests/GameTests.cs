@@ -131,6 +131,14 @@ public class GameTests : IDisposable
         Assert.Contains("Ann figure 1 moves to path index 6", output);
     }
 
+    [Fact]
+    public void Seats_not_given_are_played_as_humans()
+    {
+        string output = Play(new StringReader("roll\nmenu\n"), "--seed", "3", "bot", "bot");
+        Assert.Contains("Turn: Mices (human)", output);
+        Assert.Contains("Back in the main menu.", output);
+    }
+
     // Job 5
     [Fact]
     public void Figures_enter_hop_kick_and_reach_the_finish()
