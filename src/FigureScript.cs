@@ -285,7 +285,7 @@ public class FigureScript : MonoBehaviour
 		if (_transform.rotation != _lookRotation)
 		{
 			float step = roatationSpeed * Time.deltaTime;
-			_transform.rotation = Quaternion.Slerp(transform.rotation, _lookRotation, step);
+			_transform.rotation = Quaternion.RotateTowards(transform.rotation, _lookRotation, step);
 		}
 
 		// Move forward on hop transition

@@ -26,6 +26,8 @@ public class HUDFPS : MonoBehaviour
     
 	 void Update()
      {
+         // A paused game has no frame time, so nothing is counted until it resumes.
+         if (Time.deltaTime == 0f) return;
          timeleft -= Time.deltaTime;
          // Each frame adds timeScale/deltaTime. Dividing by the frame count then gives the mean
          // fps, scaled by game speed.

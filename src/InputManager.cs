@@ -68,7 +68,7 @@ public class InputManager
             if (SystemInfo.deviceType == DeviceType.Handheld && Input.touchCount > 0)
             {
                 Touch touch = Input.GetTouch(inputId);
-                if (touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Moved)
+                if (touch.phase == TouchPhase.Began || touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary)
                 {
                     return true;
                 }
@@ -95,9 +95,8 @@ public class InputManager
     {
         if (_isEnabled)
         {
-            if (SystemInfo.deviceType == DeviceType.Handheld)
+            if (SystemInfo.deviceType == DeviceType.Handheld && Input.touchCount > 0)
             {
-                // Unlike the other touch paths, this one does not check touchCount.
                 return Camera.main.ScreenPointToRay(Input.GetTouch(inputId).position);
             }
             // On desktop this gives a ray only in the frame the button goes down; otherwise it

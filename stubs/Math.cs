@@ -149,6 +149,12 @@ namespace UnityEngine
             return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
         }
 
+        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
+        {
+            float angle = (float)(Math.Acos(Math.Min(1f, Math.Abs(Dot(from, to)))) * 360.0 / Math.PI);
+            return angle == 0f ? to : Slerp(from, to, maxDegreesDelta / angle);
+        }
+
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(
