@@ -70,7 +70,6 @@ public class GameTests : IDisposable
         public int Candidates() { return UpdateMovingCandidates(); }
     }
 
-    // Job 1
     [Fact]
     public void Menu_takes_seats_and_names_and_refuses_three_empty_seats()
     {
@@ -87,7 +86,6 @@ public class GameTests : IDisposable
         Assert.Equal(new[] { PlayerType.Human, PlayerType.Bot, PlayerType.Empty, PlayerType.Human }, players.Select(p => p.Type));
     }
 
-    // Job 2
     [Fact]
     public void Board_gives_each_seat_its_path_figures_and_bar()
     {
@@ -108,7 +106,6 @@ public class GameTests : IDisposable
         Assert.Equal("OrangeFigure", Find<DiceScript>().diceRawModel.renderer.material.name);
     }
 
-    // Job 3
     [Fact]
     public void Bots_roll_and_move_until_the_game_is_over()
     {
@@ -118,7 +115,6 @@ public class GameTests : IDisposable
         Assert.Contains("Game over.", output);
     }
 
-    // Job 4
     [Fact]
     public void Human_rolls_and_picks_a_figure_by_clicks()
     {
@@ -139,7 +135,6 @@ public class GameTests : IDisposable
         Assert.Contains("Back in the main menu.", output);
     }
 
-    // Job 5
     [Fact]
     public void Figures_enter_hop_kick_and_reach_the_finish()
     {
@@ -164,7 +159,6 @@ public class GameTests : IDisposable
         Assert.Equal("1", Find<PlayersUIScript>().playerBars[0].GetComponentInChildren<Image>().sprite.name);
     }
 
-    // Job 6
     [Fact]
     public void Game_over_ranks_players_and_saves_the_score()
     {
@@ -179,7 +173,6 @@ public class GameTests : IDisposable
         Assert.Equal("4", winner.GetComponentInChildren<Image>().sprite.name);
     }
 
-    // Job 7
     [Fact]
     public void Settings_start_at_defaults_and_are_read_back_at_the_next_start()
     {
@@ -202,7 +195,6 @@ public class GameTests : IDisposable
         Assert.Equal(25f, GameControlScript.Control.MusicVolume);
     }
 
-    // Job 8
     [Fact]
     public void In_game_buttons_pause_resume_restart_and_leave()
     {
@@ -248,7 +240,6 @@ public class GameTests : IDisposable
         }
     }
 
-    // Job 9
     [Fact]
     public void Camera_turns_to_the_fourth_seat_unless_it_is_off()
     {
@@ -279,7 +270,6 @@ public class GameTests : IDisposable
         Assert.Equal(new[] { "Ann", "Bob" }, score.Rows.Select(r => r.Name).OrderBy(n => n));
     }
 
-    // Job 10
     [Fact]
     public void Fps_counter_is_green_yellow_and_red()
     {
