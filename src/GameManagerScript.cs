@@ -339,7 +339,7 @@ public class GameManagerScript : MonoBehaviour {
         InputManager.Enable();
         // Scene 1 is the board and scene 0 is the main menu, as in LoadMainMenu and
         // PlaySetupScript.LoadLevel.
-        Application.LoadLevel(1);
+        Application.LoadLevel(GameControlScript.LevelIndex);
     }
 
     public void LoadMainMenu()
@@ -347,7 +347,7 @@ public class GameManagerScript : MonoBehaviour {
         // timeScale is reset to 1 so the menu scene does not stay frozen after leaving a pause.
         Time.timeScale = 1;
         InputManager.Enable();
-        Application.LoadLevel(0);
+        Application.LoadLevel(GameControlScript.MainMenuIndex);
     }
 
     /// <summary>

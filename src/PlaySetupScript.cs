@@ -78,7 +78,7 @@ public class PlaySetupScript : MonoBehaviour
             SetAllMissingNames();
             GameControlScript.Control.InitializeAllPlayers(_playerNames, _playerTypes);
             loadingImage.SetActive(true);
-            Application.LoadLevel(1);
+            Application.LoadLevel(GameControlScript.LevelIndex);
         }
         else
         {
