@@ -14,16 +14,16 @@ public class CameraRotationScript : MonoBehaviour
     private float _timeStartedLerping;
     private bool _isLerping;
 
-    private Quaternion[] _toRotations = new Quaternion[4];
+    private Quaternion[] _toRotations = new Quaternion[GameManagerScript.MaxPlayers];
     /// <summary>
     /// Yaw offsets per player added to the starting rotation, indexed by player id 0..3.
     /// </summary>
-    private float[] _toAngles = new float[4] { 0.0f, 90.0f, 180.0f, 270.0f };
+    private float[] _toAngles = new float[GameManagerScript.MaxPlayers] { 0.0f, 90.0f, 180.0f, 270.0f };
 
     void Awake()
     {
         _transform = transform;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < GameManagerScript.MaxPlayers; i++)
         {
             _toRotations[i] = Quaternion.Euler(_transform.eulerAngles + (Vector3.up * _toAngles[i]));
         }

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public static class FigureMap
 {
-    private static readonly FigureScript[,] _figures = new FigureScript[4, 4];
+    private static readonly FigureScript[,] _figures = new FigureScript[GameManagerScript.MaxPlayers, GameManagerScript.MaxFigures];
 
 
     public static void Put(int playerId, int figureId, FigureScript figure)
@@ -16,11 +16,11 @@ public static class FigureMap
     public static FigureScript ProvideFigureOccupyingPad(int playerId, Transform pad)
     {
         // The asking player's own figures are skipped, so only opponents are returned.
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < GameManagerScript.MaxPlayers; i++)
         {
             if (i == playerId) { continue; }
 
-            for (int j = 0; j < 4; j++)
+            for (int j = 0; j < GameManagerScript.MaxFigures; j++)
             {
                 if (_figures[i, j] != null && _figures[i, j].CurrentOccupiedPad != null)
                 {

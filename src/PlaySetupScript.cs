@@ -17,8 +17,8 @@ public class PlaySetupScript : MonoBehaviour
     /// Names are null until typed; SetAllMissingNames fills in defaults for humans and always
     /// overwrites bot names.
     /// </summary>
-    private string[] _playerNames = new string[4];
-    private PlayerType[] _playerTypes = new PlayerType[4];
+    private string[] _playerNames = new string[GameControlScript.MaxPlayersCount];
+    private PlayerType[] _playerTypes = new PlayerType[GameControlScript.MaxPlayersCount];
 
     public void SetPlayerName(InputField input)
     {
@@ -27,7 +27,7 @@ public class PlaySetupScript : MonoBehaviour
         string playerName = input.name;
         if (playerName != null)
         {
-            Dictionary<string, int> responses = new Dictionary<string, int>(4)
+            Dictionary<string, int> responses = new Dictionary<string, int>(GameControlScript.MaxPlayersCount)
             {
                 {"Player1 Name", 0},
                 {"Player2 Name", 1},
@@ -89,7 +89,7 @@ public class PlaySetupScript : MonoBehaviour
     private bool IsGameSetupValid()
     {
         int emptyPlayersCount = 0;
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < GameControlScript.MaxPlayersCount; i++)
         {
             if (_playerTypes[i] == PlayerType.Empty)
             {
@@ -108,7 +108,7 @@ public class PlaySetupScript : MonoBehaviour
 
     private void SetAllMissingNames()
     {
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < GameControlScript.MaxPlayersCount; i++)
         {
             if (_playerTypes[i] == PlayerType.Human && (_playerNames[i] == null || _playerNames[i] == string.Empty))
             {
@@ -123,7 +123,7 @@ public class PlaySetupScript : MonoBehaviour
 
     private void Awake()
     {
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < GameControlScript.MaxPlayersCount; i++)
         {
             // Every seat starts as Human until the menu changes it.
             _playerTypes[i] = PlayerType.Human;
